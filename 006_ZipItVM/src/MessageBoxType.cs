@@ -1,0 +1,9 @@
+namespace ZipItVM
+{
+	public enum MessageBoxType
+	{
+		Error,
+		Warning,
+		Message
+	}
+}
