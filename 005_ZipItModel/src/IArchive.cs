@@ -21,6 +21,7 @@ namespace ZipItModel
         void SetCompressionLevel(Compression comptression);
         void ExtractEntry(ArchiveEntryExtractArgs extractArgs);
         void Extract(ArchiveExtractArgs extractArgs);
+        void MoveFilesToRoot(string path, ref bool renameFiles);
         void BeginUpdate();
         void AddEntry(string fileName, string entryPath, string password);
         void RemoveEntry(IArchiveEntry entry);

@@ -34,6 +34,8 @@ namespace ZipItModel
         public bool PasswordPretected { get => passwordProtected; set => passwordProtected = value; }
         public string Password { get => password; set => password = value; }
         public bool SFX { get => sfx; set => sfx = value; }
+        public bool KeepStructure { get; set; } = true;
+        public bool RenameFiles { get; set; }
 
         public void SetDefaultOptions()
         {

@@ -20,7 +20,7 @@ namespace ZipItModel.Archive
 
     public enum ArchiveProgressType
     {
-        Archive = 0,
-        Extract = 1,
+        Compression = 0,
+        Extraction = 1,
     }
 }

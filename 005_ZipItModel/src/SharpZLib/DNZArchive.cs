@@ -520,7 +520,7 @@ namespace ZipItModel.SharpZLib
                 long fullarchiveSize = centries.Select(p => p.UncompressedSize).Sum();
                 int fullarchiveSizeCount = centries.Where(p => !p.IsDirectory).Count();
 
-                args.OnProcessUpdate(new APUProcessType(ArchiveProgressType.Extract));
+                args.OnProcessUpdate(new APUProcessType(ArchiveProgressType.Extraction));
                 args.OnProcessUpdate(new APUArchiveBegin(fullarchiveSize, fullarchiveSizeCount));
 
                 // The last password entered is kept and tried first on every later encrypted
@@ -667,6 +667,42 @@ namespace ZipItModel.SharpZLib
                 args.OnProcessUpdate(new APUProgressComplete());
             }
 
+        }
+
+        /// <summary>
+        /// Moves the files that this archive's entries put below path up into path itself. A name
+        /// already taken there is replaced, or with renameFiles the file gets a free name such as
+        /// "a (1).txt". Folders left without files are removed.
+        /// </summary>
+        public void MoveFilesToRoot(string path, ref bool renameFiles)
+        {
+            if (zf == null)
+                throw new InvalidOperationException("Archive was not opened");
+
+            List<string> folders = new List<string>();
+            foreach (ZipEntry centry in zf.Entries)
+            {
+                string source = System.IO.Path.Combine(path, centry.FileName);
+                if (centry.IsDirectory || centry.FileName.IndexOf('/') < 0 || !System.IO.File.Exists(source))
+                    continue;
+
+                folders.Add(System.IO.Path.Combine(path, centry.FileName.Substring(0, centry.FileName.IndexOf('/'))));
+                string name = System.IO.Path.GetFileName(source);
+                string target = System.IO.Path.Combine(path, name);
+                for (int i = 1; renameFiles && System.IO.File.Exists(target); i++)
+                    target = System.IO.Path.Combine(path, System.IO.Path.GetFileNameWithoutExtension(name) + " (" + i + ")" + System.IO.Path.GetExtension(name));
+
+                if (System.IO.File.Exists(target))
+                    System.IO.File.Delete(target);
+                System.IO.File.Move(source, target);
+            }
+
+            foreach (string folder in folders.Distinct())
+            {
+                if (System.IO.Directory.Exists(folder) &&
+                    System.IO.Directory.GetFiles(folder, "*", System.IO.SearchOption.AllDirectories).Length == 0)
+                    System.IO.Directory.Delete(folder, true);
+            }
         }
 
         /// <summary>

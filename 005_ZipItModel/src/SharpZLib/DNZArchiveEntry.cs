@@ -142,7 +142,7 @@ namespace ZipItModel.SharpZLib
                 return m_Entry.Encryption != EncryptionAlgorithm.None;
             }
         }
-        public ZipEntry getEntry()
+        public ZipEntry GetZipEntry()
         {
             return m_Entry;
         }
