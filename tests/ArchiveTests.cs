@@ -10,13 +10,13 @@ using ZipItModel.Archive;
 namespace ZipIt.Tests
 {
     /// <summary>
-    /// The archive jobs through ArchiveFactory.CreateArchive(), on files made in a temp folder.
+    /// A temp folder and a test archive made in it through ArchiveFactory.CreateArchive().
     /// </summary>
-    public class ArchiveTests : IDisposable
+    public abstract class TempArchive : IDisposable
     {
-        private readonly string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        protected readonly string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 
-        public ArchiveTests()
+        protected TempArchive()
         {
             Directory.CreateDirectory(dir);
         }
@@ -26,7 +26,7 @@ namespace ZipIt.Tests
             Directory.Delete(dir, true);
         }
 
-        internal string Source(string name, string text)
+        protected string Source(string name, string text)
         {
             string file = Path.Combine(dir, "src", name);
             Directory.CreateDirectory(Path.GetDirectoryName(file));
@@ -37,7 +37,7 @@ namespace ZipIt.Tests
         /// <summary>
         /// docs\a.txt in clear, secret.txt and docs\key.txt under the password "pw".
         /// </summary>
-        internal string MakeArchive()
+        protected string MakeArchive()
         {
             string zip = Path.Combine(dir, "test.zip");
             IArchive archive = ArchiveFactory.CreateArchive();
@@ -51,18 +51,24 @@ namespace ZipIt.Tests
             return zip;
         }
 
-        internal static IArchive Open(string zip)
+        protected static IArchive Open(string zip)
         {
             IArchive archive = ArchiveFactory.CreateArchive();
             archive.Open(zip, p => { }, default(System.Threading.CancellationToken));
             return archive;
         }
 
-        internal static IArchiveEntry Entry(IArchive archive, string fullPath)
+        protected static IArchiveEntry Entry(IArchive archive, string fullPath)
         {
             return archive.GetEntries().Single(e => e.FullPath == fullPath);
         }
+    }
 
+    /// <summary>
+    /// The archive jobs through ArchiveFactory.CreateArchive(), on files made in a temp folder.
+    /// </summary>
+    public class ArchiveTests : TempArchive
+    {
         private ArchiveExtractArgs ExtractArgs(string path, Progress progress)
         {
             return new ArchiveExtractArgs

@@ -13,7 +13,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
-using Microsoft.Practices.Unity;
+using Unity;
 using CommonUtils;
 using EFModelCommon;
 using ZipItModel;
@@ -410,7 +410,7 @@ namespace ZipItVM
 					delegate
 					{
 						Archive = ArchiveFactory.CreateArchive();
-						Archive.Open(fileName);
+						Archive.Open(fileName, UpdateProgressStatus, _cancelAdding.Token);
 					});
 				// This runs only when opening faults. t.Exception is an AggregateException, so
 				// OpenError receives the wrapper rather than the inner exception.
@@ -534,17 +534,29 @@ namespace ZipItVM
 					args.SFXCopyright = "ZipIt by Example Vendor - www.vendor.example";
 					args.SFXProductName = "ZipIt";
 					args.SFXProductVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
-					if (License.Instance.IsRegistered)
+					if (ZipItModel.License.Instance.IsRegistered)
 						args.SFXTitle = "Limited version";
 					else
 						args.SFXTitle = "Unregistered";
 				}
 
+				// The pending updates are handed on: an entry goes when it is removed or replaced by
+				// an Add at its path, and an Add stores its source file under its folder.
+				Archive.BeginUpdate();
+				foreach (List<ArchiveUpdate> updates in _archiveUpdates.Values)
+					foreach (ArchiveUpdate update in updates)
+					{
+						if (update.Entry != null && (update.Method == ArchiveUpdate.UpdateMethod.Remove || updates.Exists(u => u.Method == ArchiveUpdate.UpdateMethod.Add)))
+							Archive.RemoveEntry(update.Entry);
+						else if (update.Method == ArchiveUpdate.UpdateMethod.Add)
+							Archive.AddEntry(update.Path.OriginalPath, update.ArchivePath.Path, update.Password);
+					}
+
 				// The archive is closed after packing. The GUI path reopens it by name in
 				// OpenArchiveCommon, and the other path clears state in PackComplete.
 				Task wrkTask1 = new Task(() =>
 				{
-					Archive.Pack(args);
+					Archive.CommitUpdate(args);
 					Archive.Close();
 				});
 				wrkTask1.ContinueWith((t) => { return _dispatcher.Invoke(new Action<Exception>(PackError), t.Exception); }, TaskContinuationOptions.OnlyOnFaulted);
@@ -562,7 +574,7 @@ namespace ZipItVM
 				{
 					Task wrkTask2 = wrkTask1.ContinueWith((t) =>
 					{
-						return _dispatcher.Invoke(new Action(PackComplete)); 
+						_dispatcher.Invoke(new Action(PackComplete));
 					}, TaskContinuationOptions.NotOnFaulted);
 					wrkTask2.ContinueWith((t) => { return _dispatcher.Invoke(new Action<Exception>(PackError), t.Exception); }, TaskContinuationOptions.OnlyOnFaulted);
 				}
@@ -640,9 +652,8 @@ namespace ZipItVM
 						// The token is read from the field when the task runs. A new extract or
 						// pack replacing _cancelAdding before then would change which source
 						// cancels this work.
-						string fileName = Archive.Extract(path, toEntriesExtract, _cancelAdding.Token, UpdateProgressStatus, Options.Options.EncryptHeader, Password);
-						if (fileName == null)
-							Trace.TraceError("Executing an issue is possible because of not correctly set up application");
+						Archive.Extract(new ArchiveExtractArgs { Path = path, Entries = toEntriesExtract, Token = _cancelAdding.Token, OnProcessUpdate = UpdateProgressStatus,
+							OnOverwrite = OverwriteHandler, OnPassword = e => PasswordHandler(e, false), OnPasswordWrong = e => PasswordWrongHandler(e, false), OnMessage = MessageHandler });
 
 						// When structure is not kept, extracted files are moved up into the target
 						// folder. bRenameFiles is passed by reference and may be changed by the
@@ -843,7 +854,8 @@ namespace ZipItVM
 							ChangeTimeUtc = f.ModDate,
 							StreamContents = delegate(Stream stream)
 							{
-								Archive.CopyFileTo(archiveEntry, stream, Password);
+								Archive.ExtractEntry(new ArchiveEntryExtractArgs { Entry = archiveEntry, OutputStream = stream, Password = Password, OnProcessUpdate = UpdateProgressItemStatus,
+									OnPassword = e => PasswordHandler(e, true), OnPasswordWrong = e => PasswordWrongHandler(e, true) });
 							},
 						});
 					}
@@ -1075,6 +1087,13 @@ namespace ZipItVM
 				// assign this node to last node
 				if (aexisting != null)
 				{
+					// A node that still holds an entry's update (a file added over an archived
+					// one) lets it go first.
+					if (aexisting.ArchiveUpdate != null)
+					{
+						aexisting.ArchiveUpdate.RemoveChildTreeNode();
+						aexisting.RemoveArchiveUpdate();
+					}
 					// An existing node (for example a folder made earlier as an intermediate
 					// level) takes over this update. The update and the node point at each other
 					// so later removals can walk either way.
@@ -1467,13 +1486,13 @@ namespace ZipItVM
 
 			switch (Options.Options.FilePathStoreMethod)
 			{
-				case FilePathStoreMethod.RelativeFullPath:
+				case FilePathStoreMethod.Relative:
 					DestOutPath = InPath.RelativeTo(CurrentPath, true, true) + "\\" + InPath.Name;
 					break;
-				case FilePathStoreMethod.AbsoluteFullPath:
+				case FilePathStoreMethod.FullPath:
 					DestOutPath = InPath.FullPath;
 					break;
-				case FilePathStoreMethod.DriveAndFullPath:
+				case FilePathStoreMethod.FullPathWithDriveLetter:
 					// The drive-letter branch is taken for an empty root or a network root. The
 					// regex keeps only a root made solely of letters and colons, such as "C:",
 					// which a network root never matches.
@@ -1500,7 +1519,7 @@ namespace ZipItVM
 					}
 
 					break;
-				case FilePathStoreMethod.FilenameOnly:
+				case FilePathStoreMethod.FilenamesOnly:
 					DestOutPath = InPath.Name;
 					break;
 				// An unknown store method fails the whole add task.
@@ -1639,7 +1658,7 @@ namespace ZipItVM
 									// delegate runs.
 									_dispatcher.Invoke(new Action(delegate
 									                   	{
-															ArchiveEntryTree[0].RemoveChild(oldUpdates[i].UpdateTarget);
+															oldUpdates[i].UpdateTarget.Parent.RemoveChild(oldUpdates[i].UpdateTarget);
 															HandleEmptyPathRemove(oldUpdates[i]);
 									                   	}));
 								}
@@ -1656,15 +1675,15 @@ namespace ZipItVM
 
 						bool bAddUpdate = false;
 
-						// Update mode rules: Override always adds. OverrideOlder and Synchronise
-						// add only when a newer file replaces an existing entry. AddNewOnly also
+						// Update mode rules: AddAndReplace always adds. UpdateExisting and Synchronize
+						// add only when a newer file replaces an existing entry. AddAndUpdate also
 						// adds paths not yet present.
 						switch (Options.Options.UpdateMode)
 						{
-							case UpdateMode.Override:
+							case UpdateMode.AddAndReplace:
 								bAddUpdate = true;
 								break;
-							case UpdateMode.OverrideOlder:
+							case UpdateMode.UpdateExisting:
 								if (existingArchiveUpdate != null)
 								{
 									// Entry is read without a null check. This relies on
@@ -1680,7 +1699,7 @@ namespace ZipItVM
 								else
 									bAddUpdate = false;
 								break;
-							case UpdateMode.AddNewOnly:
+							case UpdateMode.AddAndUpdate:
 								if (existingArchiveUpdate != null)
 								{
 									if (archivePathOut.LastWriteTime > existingArchiveUpdate.Entry.ModDate)
@@ -1693,7 +1712,7 @@ namespace ZipItVM
 								else
 									bAddUpdate = true;
 								break;
-							case UpdateMode.Synchronise:
+							case UpdateMode.Synchronize:
 								if (existingArchiveUpdate != null)
 								{
 									if (archivePathOut.LastWriteTime > existingArchiveUpdate.Entry.ModDate)
@@ -1712,7 +1731,7 @@ namespace ZipItVM
 						{
 							_dispatcher.Invoke(new Action(delegate
 							{
-								ArchiveUpdate newUpdate = new ArchiveUpdate(archivePath, finalDestOutPath, archivePathOut, existingArchiveUpdate);
+								ArchiveUpdate newUpdate = new ArchiveUpdate(ArchiveUpdate.UpdateMethod.Add, archivePath, finalDestOutPath, Password, existingArchiveUpdate != null);
 								HandleEmptyPath(newUpdate);
 								AddUpdatePerFolder(newUpdate);
 							}));
@@ -1720,7 +1739,7 @@ namespace ZipItVM
 					}
 
 					// in synchronize mode updates of files that were not handled are dropped
-					if (Options.Options.UpdateMode == UpdateMode.Synchronise)
+					if (Options.Options.UpdateMode == UpdateMode.Synchronize)
 					{
 						List<ArchiveUpdate> check = new List<ArchiveUpdate>();
 						// first find entry update

@@ -7,7 +7,7 @@ using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using CommonUtils.Captcha;
 using EFModelCommon;
-using Microsoft.Practices.Unity;
+using Unity;
 using ZipItModel;
 using ZipItVM.Implementaion;
 using ZipItVM.Implementation;

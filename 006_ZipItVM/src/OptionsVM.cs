@@ -1,5 +1,5 @@
 using System;
-using Microsoft.Practices.Unity;
+using Unity;
 using ZipItModel;
 using ZipItVM.Interfaces;
 using ZipItVM.Implementaion;
@@ -149,9 +149,9 @@ namespace ZipItVM
 			}
 			set
 			{
-				// For unregistered users, any value except BestCompression is rejected, the stored
+				// For unregistered users, any value except Normal is rejected, the stored
 				// value stays the same, and no change is raised.
-				if( !ZipItModel.License.Instance.IsRegistered && value != (int)Compression.BestCompression)
+				if( !ZipItModel.License.Instance.IsRegistered && value != (int)Compression.Normal)
 				{
 					ShowRegisterMessageBox( "Only the best compression level is available in the unregistered version." );
 				}
@@ -175,8 +175,8 @@ namespace ZipItVM
 			}
 			set
 			{
-				// For unregistered users, only AddReplace is accepted.
-				if (!ZipItModel.License.Instance.IsRegistered && value != (int)UpdateMode.AddReplace)
+				// For unregistered users, only AddAndReplace is accepted.
+				if (!ZipItModel.License.Instance.IsRegistered && value != (int)UpdateMode.AddAndReplace)
 				{
 					ShowRegisterMessageBox("Only the add and replace mode is available in the unregistered version.");
 				}
@@ -200,8 +200,8 @@ namespace ZipItVM
 			}
 			set
 			{
-				// For unregistered users, only Full is accepted.
-				if (!ZipItModel.License.Instance.IsRegistered && value != (int)FilePathStoreMethod.Full)
+				// For unregistered users, only Relative is accepted.
+				if (!ZipItModel.License.Instance.IsRegistered && value != (int)FilePathStoreMethod.Relative)
 				{
 					ShowRegisterMessageBox("Only full path storage is available in the unregistered version.");
 				}

@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Input;
 using CommonUtils.Security;
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Win32;
 using ZipItModel;
 using ZipItVM.Implementation;

@@ -1,4 +1,5 @@
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.ServiceLocation;
 
 namespace ZipItVM.Implementation
 {
@@ -38,7 +39,7 @@ namespace ZipItVM.Implementation
 
         #endregion
 
-        public Microsoft.Practices.Unity.UnityContainer Container
+        public UnityContainer Container
         {
             get
             {
