@@ -89,6 +89,10 @@ namespace ZipIt.Tests
                 {
                     Assert.Equal("\"/opt/zipit.exe\",0", icon.GetValue(null));
                 }
+                using (RegistryKey command = Registry.ClassesRoot.OpenSubKey(progId + "\\shell\\open\\command"))
+                {
+                    Assert.Equal("/opt/zipit.exe \"%1\"", command.GetValue(null));
+                }
 
                 FileAssociation.AssociateFiles(false, extension, "/opt/zipit.exe", progId);
                 Assert.False(FileAssociation.IsFilesAssociated(extension, progId));

@@ -141,9 +141,9 @@ namespace CommonUtils
                     rkDefaultIcon.SetValue(null, "\"" + path + "\",0");
                     rkDefaultIcon.Close();
 
-                    rkshell = skey.CreateSubKey("shell");
-                    // This is the default value of the "shell" key itself, not of a verb subkey.
-                    // "%1" is replaced by the path of the opened file.
+                    rkshell = skey.CreateSubKey("shell\\open\\command");
+                    // The command of the "open" verb. "%1" is replaced by the path of the opened
+                    // file.
                     rkshell.SetValue(null, path + " \"%1\"", Microsoft.Win32.RegistryValueKind.ExpandString);
                     rkshell.Close();
                     skey.Close();
