@@ -122,7 +122,7 @@ namespace CommonUtils.Captcha
                 for (int i = 0; i < CharNumber; i++)
                 {
                     sb.Append(
-                        RandomChars.All[NextIndex(randChars, RandomChars.All.Length - 1)]);
+                        RandomChars.All[NextIndex(randChars, RandomChars.All.Length)]);
                 }
                 SetText(sb.ToString());
             }
