@@ -271,6 +271,39 @@ namespace ZipIt.Tests
         }
 
         [Fact]
+        public void CommitReportsProgressAndACancelLeavesTheArchive()
+        {
+            string zip = MakeArchive();
+            IArchive archive = Open(zip);
+            archive.BeginUpdate();
+            archive.AddEntry(Source("new.txt", "twelve bytes"), "docs", null);
+            Progress progress = new Progress();
+            archive.CommitUpdate(new ArchiveComminArgs { OnProcessUpdate = p => p.UpdateArchiveProgress(progress) });
+            archive.Close();
+
+            Assert.Equal(ArchiveProgressType.Compression, progress.ProcessType);
+            Assert.Equal(4, progress.FileNumber);
+            Assert.Equal(4, progress.FileNumberProgress);
+            Assert.True(progress.ArchiveSize > 12);
+            Assert.Equal(progress.ArchiveSize, progress.ArchiveProgress);
+            Assert.True(progress.IsComplete);
+            Assert.False(progress.IsCanceled);
+
+            archive = Open(zip);
+            archive.BeginUpdate();
+            archive.RemoveEntry(Entry(archive, "docs\\new.txt"));
+            progress = new Progress();
+            System.Threading.CancellationTokenSource cancel = new System.Threading.CancellationTokenSource();
+            cancel.Cancel();
+            archive.CommitUpdate(new ArchiveComminArgs { OnProcessUpdate = p => p.UpdateArchiveProgress(progress), Token = cancel.Token });
+            archive.Close();
+
+            Assert.True(progress.IsCanceled);
+            Assert.True(progress.IsComplete);
+            Assert.Equal(4, Open(zip).GetEntries().Count);
+        }
+
+        [Fact]
         public void SelfExtractorHoldsTheEntries()
         {
             IArchive archive = Open(MakeArchive());

@@ -824,9 +824,40 @@ namespace ZipItModel.SharpZLib
                 FileSizes = new Dictionary<string, long>()
             };
             
-            // The handler is empty, so no progress is reported during the save itself.
+            // Cancelling through the token stops the library from inside its own event. An entry's
+            // size is the added file's length or the kept entry's compressed size; a kept entry is
+            // copied with its header, so the bytes reported are scaled to that size.
+            // TransferredSize is the running count of the entry being written.
             EventHandler<SaveProgressEventArgs> evtHandlerProgress = (o, e) =>
             {
+                if (transfer.Args.Token.IsCancellationRequested)
+                {
+                    e.Cancel = true;
+                    transfer.Args.OnProcessUpdate(new APUProgressCancaled());
+                }
+                else if (e.EventType == ZipProgressEventType.Saving_Started)
+                {
+                    transfer.Args.OnProcessUpdate(new APUProcessType(ArchiveProgressType.Compression));
+                    transfer.Args.OnProcessUpdate(new APUArchiveBegin(transfer.TotalSize, transfer.TotalCount));
+                }
+                else if (e.CurrentEntry != null && !e.CurrentEntry.IsDirectory)
+                {
+                    long size;
+                    if (!transfer.FileSizes.TryGetValue(e.CurrentEntry.FileName, out size))
+                        size = e.CurrentEntry.CompressedSize;
+
+                    if (e.EventType == ZipProgressEventType.Saving_BeforeWriteEntry)
+                    {
+                        transfer.TransferredSize = 0;
+                        transfer.Args.OnProcessUpdate(new APUFileBegin(e.CurrentEntry.FileName, size, ++transfer.TransferredCount));
+                    }
+                    else if (e.EventType == ZipProgressEventType.Saving_EntryBytesRead && e.TotalBytesToTransfer > 0)
+                    {
+                        long done = (long)((double)e.BytesTransferred * size / e.TotalBytesToTransfer);
+                        transfer.Args.OnProcessUpdate(new APUFileProgress(done - transfer.TransferredSize));
+                        transfer.TransferredSize = done;
+                    }
+                }
             };
 
             zf.SaveProgress += evtHandlerProgress;
