@@ -193,10 +193,10 @@ namespace ZipItVM
         }
         private void OnElapsed_timer(object source, ElapsedEventArgs e)
         {
-            // Converts elapsed milliseconds to whole seconds. The text says "remaining" but shows
-            // elapsed time; for example 125000 ms reads "2m 5s remaining".
+            // Converts elapsed milliseconds to whole seconds; for example 125000 ms reads
+            // "2m 5s elapsed".
             long nElapsedTimeInSec = (long)(m_watch.ElapsedMilliseconds * 0.001f);
-            TimeDesc_set(String.Format("{0}m {1}s remaining", nElapsedTimeInSec / 60, nElapsedTimeInSec % 60));
+            TimeDesc_set(String.Format("{0}m {1}s elapsed", nElapsedTimeInSec / 60, nElapsedTimeInSec % 60));
         }
         #endregion
     }

@@ -414,7 +414,7 @@ namespace ZipItVM
         private void OnElapsed_timer(object source, ElapsedEventArgs e)
         {
             long nElapsedTimeInSec = (long)(m_watch.ElapsedMilliseconds * 0.001f);
-            TimeDesc_set(String.Format("{0}m {1}s remaining", nElapsedTimeInSec / 60, nElapsedTimeInSec % 60));
+            TimeDesc_set(String.Format("{0}m {1}s elapsed", nElapsedTimeInSec / 60, nElapsedTimeInSec % 60));
         }
         #endregion
     }
