@@ -913,12 +913,13 @@ namespace ZipItVM
 			}
 
 			// Selection is limited to siblings. Selecting a node with a different parent deselects
-			// the earlier nodes, although they stay in _selectedTreeNodes.
+			// the earlier nodes and drops them from _selectedTreeNodes.
 			foreach (ArchiveEntryTreeVM e in _selectedTreeNodes)
 			{
 				if (node.Parent != e.Parent) // only allow neighbors to be selected
 					e.IsSelected = false;
 			}
+			_selectedTreeNodes.RemoveAll(e => !e.IsSelected);
 
 			node.IsSelected = true;
 			_selectedTreeNodes.Add(node);
