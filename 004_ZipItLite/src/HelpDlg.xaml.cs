@@ -5,7 +5,6 @@ using System.Windows.Input;
 using System.Windows.Navigation;
 using ZipItLite.VM;
 using System.Diagnostics;
-using Microsoft.Practices.ServiceLocation;
 using ZipItVM.Interfaces;
 using ZipItVM.Implementation;
 

@@ -10,6 +10,7 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
+using ZipItLite.Registry;
 using ZipItLite.VM;
 using ZipItVM;
 using ZipItVM.Implementation;
@@ -20,6 +21,7 @@ namespace ZipItLite
     {
         #region const
         private static readonly int WndPadding = 20;
+        private const string ArchiveFilter = "Zip archives (*.zip;*.zipit)|*.zip;*.zipit|All files (*.*)|*.*";
         private static readonly PropertyInfo IsSelectionChangeActiveProperty = typeof(TreeView).GetProperty("IsSelectionChangeActive", BindingFlags.Instance | BindingFlags.NonPublic);
         #endregion
 
@@ -612,6 +614,60 @@ namespace ZipItLite
                 newHeight = this.MinHeight;
             }
             this.Height = newHeight;
+        }
+
+        private void btnOpen_Click(object sender, RoutedEventArgs e)
+        {
+            Microsoft.Win32.OpenFileDialog dlg = new Microsoft.Win32.OpenFileDialog();
+            dlg.Filter = ArchiveFilter;
+            dlg.InitialDirectory = RegistryService.Instance.OpenDlgPath;
+            if (dlg.ShowDialog(this) == true)
+            {
+                RegistryService.Instance.OpenDlgPath = System.IO.Path.GetDirectoryName(dlg.FileName);
+                this.tbArchiveName.Text = dlg.FileName;
+                this.VM.OpenArchive(dlg.FileName);
+            }
+        }
+
+        private void btnCreate_Click(object sender, RoutedEventArgs e)
+        {
+            Microsoft.Win32.SaveFileDialog dlg = new Microsoft.Win32.SaveFileDialog();
+            dlg.Filter = ArchiveFilter;
+            dlg.DefaultExt = ".zip";
+            if (dlg.ShowDialog(this) == true)
+            {
+                this.tbArchiveName.Text = dlg.FileName;
+                this.VM.Archive.CreateArchive(dlg.FileName);
+            }
+        }
+
+        private void btnExtract_Click(object sender, RoutedEventArgs e)
+        {
+            OpenExtractDlg();
+        }
+
+        private void btnAddFile_Click(object sender, RoutedEventArgs e)
+        {
+            Microsoft.Win32.OpenFileDialog dlg = new Microsoft.Win32.OpenFileDialog();
+            dlg.Multiselect = true;
+            dlg.InitialDirectory = RegistryService.Instance.AddFileDlgPath;
+            if (dlg.ShowDialog(this) == true)
+            {
+                RegistryService.Instance.AddFileDlgPath = System.IO.Path.GetDirectoryName(dlg.FileNames[0]);
+                this.VM.Archive.AddFilesAsync(dlg.FileNames);
+            }
+        }
+
+        /// <summary>
+        /// The options change begins when the keyboard focus enters the options panel and ends
+        /// when it leaves, not on each move between the panel's own boxes.
+        /// </summary>
+        private void expOptions_IsKeyboardFocusWithinChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            if ((bool)e.NewValue)
+                tbiOptions_GotFocus(sender, null);
+            else
+                tbiOptions_LostFocus(sender, null);
         }
 
         private void btnHelp_Click(object sender, RoutedEventArgs e)

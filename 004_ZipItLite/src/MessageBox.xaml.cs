@@ -58,10 +58,10 @@ namespace ZipItLite
                 case MessageBoxType.Error:
                     this.imgErrorSmall.Visibility = Visibility.Visible;
                     break;
-                case MessageBoxType.Info:
+                case MessageBoxType.Message:
                     this.imgInfoSmall.Visibility = Visibility.Visible;
                     break;
-                case MessageBoxType.Warrning:
+                case MessageBoxType.Warning:
                     this.imgWarrningSmall.Visibility = Visibility.Visible;
                     break;
                 default:
