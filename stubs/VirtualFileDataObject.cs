@@ -47,6 +47,7 @@ namespace ZipItVM
 		{
 			string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 			List<string> items = new List<string>();
+			Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
 			DispatcherFrame frame = new DispatcherFrame();
 
 			dataObject._startAction();
@@ -69,10 +70,11 @@ namespace ZipItVM
 						items.Add(item);
 				}
 			});
+			// The frame ends once what the end action posted to the dispatcher has run.
 			writing.ContinueWith(t =>
 			{
 				dataObject._endAction();
-				frame.Continue = false;
+				dispatcher.BeginInvoke(new Action(() => frame.Continue = false));
 			});
 			Dispatcher.PushFrame(frame);
 			writing.Wait();
