@@ -132,6 +132,8 @@ namespace ZipIt.Tests
             Directory.CreateDirectory(Path.GetDirectoryName(file));
             List<IArchiveEntry> entries = new List<IArchiveEntry> { Entry(archive, "docs\\a.txt") };
 
+            // Cancel goes last: DotNetZip keeps a cancel on the opened archive, so later
+            // extractions from it are skipped.
             foreach (ArchiveOverwriteAction action in new[] { ArchiveOverwriteAction.Skip, ArchiveOverwriteAction.Yes, ArchiveOverwriteAction.Cancel })
             {
                 File.WriteAllText(file, "mine");
