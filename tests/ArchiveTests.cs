@@ -58,6 +58,15 @@ namespace ZipIt.Tests
             return archive;
         }
 
+        /// <summary>
+        /// Answers a password prompt with the test archive's password.
+        /// </summary>
+        protected static void EnterThePassword(ArchivePasswordArgs e)
+        {
+            e.Password = "pw";
+            e.Action = ArchivePasswordAction.EnterPassword;
+        }
+
         protected static IArchiveEntry Entry(IArchive archive, string fullPath)
         {
             return archive.GetEntries().Single(e => e.FullPath == fullPath);
@@ -102,11 +111,7 @@ namespace ZipIt.Tests
             string output = Path.Combine(dir, "out");
             Progress progress = new Progress();
             ArchiveExtractArgs args = ExtractArgs(output, progress);
-            args.OnPassword = e =>
-            {
-                e.Password = "pw";
-                e.Action = ArchivePasswordAction.EnterPassword;
-            };
+            args.OnPassword = EnterThePassword;
 
             archive.Extract(args);
 
@@ -168,11 +173,7 @@ namespace ZipIt.Tests
             File.WriteAllText(Path.Combine(output, "docs", "key.txt"), "mine");
             ArchiveExtractArgs args = ExtractArgs(output, new Progress());
             args.Entries = new List<IArchiveEntry> { Entry(archive, "docs\\a.txt"), Entry(archive, "docs\\key.txt") };
-            args.OnPassword = e =>
-            {
-                e.Password = "pw";
-                e.Action = ArchivePasswordAction.EnterPassword;
-            };
+            args.OnPassword = EnterThePassword;
             int asked = 0;
             args.OnOverwrite = e =>
             {
@@ -244,11 +245,7 @@ namespace ZipIt.Tests
                 Entry = Entry(archive, "secret.txt"),
                 OutputStream = stream,
                 OnProcessUpdate = p => { },
-                OnPassword = e =>
-                {
-                    e.Password = "pw";
-                    e.Action = ArchivePasswordAction.EnterPassword;
-                }
+                OnPassword = EnterThePassword
             };
 
             archive.ExtractEntry(args);

@@ -20,11 +20,7 @@ namespace ZipIt.Tests
                 Path = Path.Combine(dir, "out"),
                 Token = token,
                 OnProcessUpdate = p => p.UpdateArchiveProgress(progress),
-                OnPassword = e =>
-                {
-                    e.Password = "pw";
-                    e.Action = ArchivePasswordAction.EnterPassword;
-                }
+                OnPassword = EnterThePassword
             });
             return progress;
         }
