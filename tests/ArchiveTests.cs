@@ -137,9 +137,7 @@ namespace ZipIt.Tests
             Directory.CreateDirectory(Path.GetDirectoryName(file));
             List<IArchiveEntry> entries = new List<IArchiveEntry> { Entry(archive, "docs\\a.txt") };
 
-            // Cancel goes last: DotNetZip keeps a cancel on the opened archive, so later
-            // extractions from it are skipped.
-            foreach (ArchiveOverwriteAction action in new[] { ArchiveOverwriteAction.Skip, ArchiveOverwriteAction.Yes, ArchiveOverwriteAction.Cancel })
+            foreach (ArchiveOverwriteAction action in new[] { ArchiveOverwriteAction.Cancel, ArchiveOverwriteAction.Skip, ArchiveOverwriteAction.Yes })
             {
                 File.WriteAllText(file, "mine");
                 Progress progress = new Progress();
@@ -161,6 +159,27 @@ namespace ZipIt.Tests
                 Assert.Equal(action == ArchiveOverwriteAction.Cancel, progress.IsCanceled);
                 Assert.True(progress.IsComplete);
             }
+        }
+
+        [Fact]
+        public void ExtractAfterACancelledOneWritesTheFiles()
+        {
+            IArchive archive = Open(MakeArchive());
+            List<IArchiveEntry> entries = new List<IArchiveEntry> { Entry(archive, "docs\\a.txt") };
+            System.Threading.CancellationTokenSource cancel = new System.Threading.CancellationTokenSource();
+            cancel.Cancel();
+            Progress progress = new Progress();
+            ArchiveExtractArgs args = ExtractArgs(Path.Combine(dir, "canceled"), progress);
+            args.Token = cancel.Token;
+            archive.Extract(args);
+            Assert.True(progress.IsCanceled);
+
+            string output = Path.Combine(dir, "out");
+            args = ExtractArgs(output, new Progress());
+            args.Entries = entries;
+            archive.Extract(args);
+
+            Assert.Equal("hello", File.ReadAllText(Path.Combine(output, "docs", "a.txt")));
         }
 
         [Fact]

@@ -664,6 +664,21 @@ namespace ZipItModel.SharpZLib
             finally
             {
                 zf.ExtractProgress -= evtHandlerProgress;
+
+                // DotNetZip keeps a cancel on the ZipFile and skips every later extraction, so the
+                // file is read again and the cached entries are pointed at its entries.
+                if (args.Token.IsCancellationRequested || transfer.OverwriteAction == ArchiveOverwriteAction.Cancel)
+                {
+                    ZipFile canceled = zf;
+                    zf = ZipFile.Read(canceled.Name);
+                    zf.AlternateEncoding = Encoding.UTF8;
+                    zf.AlternateEncodingUsage = ZipOption.AsNecessary;
+                    if (entries != null)
+                        foreach (DNZArchiveEntry entry in entries)
+                            entry.SetZipEntry(zf[entry.GetZipEntry().FileName]);
+                    canceled.Dispose();
+                }
+
                 args.OnProcessUpdate(new APUProgressComplete());
             }
 

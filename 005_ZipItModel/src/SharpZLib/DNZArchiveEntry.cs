@@ -147,6 +147,11 @@ namespace ZipItModel.SharpZLib
             return m_Entry;
         }
 
+        public void SetZipEntry(ZipEntry aEntry)
+        {
+            m_Entry = aEntry;
+        }
+
         public DateTime ModDate
         {
             get
