@@ -101,6 +101,17 @@ namespace ZipIt.Tests
             Assert.Equal(5, entries[0].Size);
             Assert.Equal(new[] { false, true, true }, entries.Select(e => e.IsEncrypted));
             Assert.Equal(Path.GetFullPath(dir), Path.GetFullPath(archive.Path.PathWithRoot));
+
+            archive.BeginUpdate();
+            archive.AddEntry(Source("My Report (final).docx", "r"), "my docs", null);
+            archive.AddEntry(Source("budget-2024 café.txt", "b"), "my docs", null);
+            archive.CommitUpdate(new ArchiveComminArgs { OnProcessUpdate = p => { } });
+            archive.Close();
+            archive = Open(Path.Combine(dir, "test.zip"));
+            IArchiveEntry report = Entry(archive, "my docs\\My Report (final).docx");
+            Assert.Equal("my docs", report.Path);
+            Assert.Equal("My Report (final).docx", report.Name);
+            Assert.Equal("budget-2024 café.txt", Entry(archive, "my docs\\budget-2024 café.txt").Name);
             archive.Close();
         }
 

@@ -1,11 +1,10 @@
 using System;
 using Ionic.Zip;
-using System.Text.RegularExpressions;
 
 namespace ZipItModel.SharpZLib
 {
     /// <summary>
-    /// Wraps a DotNetZip entry and exposes a cleaned name, folder path and extension derived once
+    /// Wraps a DotNetZip entry and exposes its name, folder path and extension derived once
     /// from the entry's file name.
     /// </summary>
     class DNZArchiveEntry : IArchiveEntry
@@ -32,18 +31,12 @@ namespace ZipItModel.SharpZLib
         }
 
         /// <summary>
-        /// Order matters: separators are turned into backslashes first, so the later filters and
-        /// the split on the last backslash see one separator form.
+        /// Separators are turned into backslashes first, so the split on the last backslash sees
+        /// one separator form.
         /// </summary>
         private void setNames(string aFilePath)
         {
             setFullPath(aFilePath.Replace(@"/", @"\"));
-            // A character class that keeps word characters, dots and the range from '@' to the
-            // backslash, so the backslash separators survive.
-            setFullPath(Regex.Replace(FullPath, @"[^\w\.@-\\]", string.Empty));
-            // Drops whatever is outside letters, digits, underscore and the range from '~' to the
-            // backslash; runs of other characters vanish rather than being replaced.
-            setFullPath(Regex.Replace(FullPath, @"[^a-zA-Z0-9_~ -\\]+", string.Empty));
             setFullPath(FullPath.Trim());
 
             // Splits on the last separator, for example "docs\a\b.txt" gives Path "docs\a" and
@@ -54,7 +47,7 @@ namespace ZipItModel.SharpZLib
             if (!Found)
             {
                 // A name with no separator is at the root, so Path is empty and Name is the whole
-                // cleaned path.
+                // path.
                 setPath(string.Empty);
                 setName(FullPath);
             }
