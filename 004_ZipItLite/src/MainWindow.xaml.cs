@@ -568,12 +568,14 @@ namespace ZipItLite
             this.Height = newHeight;
             this.Top -= delta;
 
-            double newWidth = this.Width + e.HorizontalChange; 
+            double newWidth = this.Width - e.HorizontalChange; 
             if (newWidth < this.MinWidth)
             {
                 newWidth = this.MinWidth;
             }
+            delta = newWidth - this.Width;
             this.Width = newWidth;
+            this.Left -= delta;
         }
 
         private void thumbRT_DragDelta(object sender, System.Windows.Controls.Primitives.DragDeltaEventArgs e)
@@ -587,14 +589,12 @@ namespace ZipItLite
             this.Height = newHeight;
             this.Top -= delta;
 
-            double newWidth = this.Width - e.HorizontalChange; 
+            double newWidth = this.Width + e.HorizontalChange; 
             if (newWidth < this.MinWidth)
             {
                 newWidth = this.MinWidth;
             }
-            delta = newWidth - this.Width;
             this.Width = newWidth;
-            this.Left -= delta;
         }
 
         private void thumbLB_DragDelta(object sender, System.Windows.Controls.Primitives.DragDeltaEventArgs e)
