@@ -25,7 +25,7 @@ namespace ZipItVM
 		/// Indexes in this array are cast directly to Message.MessageType, so the order must match
 		/// that enum.
 		/// </summary>
-		private static string[] _messageTypes = new string[] { "Comment", "Bug" };
+		private static string[] _messageTypes = new string[] { "Bug", "Comment" };
 
 		public string[] MessageTypes
 		{
