@@ -52,7 +52,9 @@ namespace ZipItLite
 
         private void hlStore_RequestNavigate(object sender, RequestNavigateEventArgs e)
         {
-            // Marking the event handled stops the hyperlink's own navigation.
+            // Opens the link's address in the browser. Marking the event handled stops the
+            // hyperlink's own navigation.
+            Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri));
             e.Handled = true;
         }
 
