@@ -736,7 +736,7 @@ namespace ZipItVM
 			if (treeEntry == null || !treeEntry.IsFile || treeEntry.ArchiveUpdate == null)
 				return;
 
-			if (treeEntry.IsNewFile)
+			if (treeEntry.IsNewFile || treeEntry.IsUpdatedFile)
 			{
 				try
 				{
@@ -750,7 +750,8 @@ namespace ZipItVM
 			else
 			{
 				// Archived files are extracted to the temp folder and launched from there. New
-				// files that are not yet packed are launched from their source path.
+				// files, and files that replace archived ones, are not yet packed and are
+				// launched from their source path.
 				string tempPath = Path.GetTempPath();
 				List<IArchiveEntry> entries = new List<IArchiveEntry>(new IArchiveEntry[] { treeEntry.ArchiveUpdate.Entry });
 				ExtractArchive(tempPath, entries, true);
