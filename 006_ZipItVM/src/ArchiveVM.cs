@@ -589,7 +589,7 @@ namespace ZipItVM
 					delegate
 					{
 						wrkTask1.Start();
-					}, null, wnd);
+					}, delegate { _progressDialog = null; }, wnd);
 			}
 			catch (Exception e)
 			{
@@ -686,7 +686,7 @@ namespace ZipItVM
 					delegate
 					{
 						wrkTask1.Start();
-					}, null, wnd);
+					}, delegate { _progressDialog = null; }, wnd);
 			}
 			catch (Exception e)
 			{
@@ -1399,7 +1399,7 @@ namespace ZipItVM
 			_progressDialog = ServiceLocator.Instance.Container.Resolve<IModalDialog>(SLConstants.ProgressEntryDlg);
 			IObjectStorageService os = ServiceLocator.Instance.GetInstance<IObjectStorageService>();
 			IWindow wnd = os.GetInstance<IWindow>(SLConstants.MainWindow);
-			modalSrv.ShowDialog(_progressDialog, ArchiveProgressEntry, wnd);
+			modalSrv.ShowDialog(_progressDialog, ArchiveProgressEntry, null, delegate { _progressDialog = null; }, wnd);
 		}
 
 		/// <summary>
@@ -1407,9 +1407,10 @@ namespace ZipItVM
 		/// </summary>
 		private void CloseProgressDialog()
 		{
-			// This assumes a progress dialog was shown earlier. _progressDialog is the last dialog
-			// assigned, from pack, extract or entry drag.
-			_progressDialog.ForceClose();
+			// _progressDialog is the open dialog from pack, extract or entry drag; it is cleared
+			// when that dialog closes, so an error box afterwards is owned by the main window.
+			if (_progressDialog != null)
+				_progressDialog.ForceClose();
 		}
 
 		/// <summary>
