@@ -14,12 +14,13 @@ namespace ZipIt.Tests
         [Fact]
         public void CommandLineReadsKeysValuesQuotesAndBareKeys()
         {
-            CommandLine cl = new CommandLine(new[] { "-a=1", "--name", "\"x y\"", "/flag", "-b:c:\\x", "stray", "-last" });
+            CommandLine cl = new CommandLine(new[] { "-a=1", "--name", "\"x y\"", "/flag", "-b:c:\\x", "stray", "-out", "c:\\dir", "-last" });
 
             Assert.Equal(new[] { "1" }, cl["a"]);
             Assert.Equal(new[] { "x y" }, cl["name"]);
             Assert.Equal(new[] { "true" }, cl["flag"]);
             Assert.Equal(new[] { "c:\\x" }, cl["b"]);
+            Assert.Equal(new[] { "c:\\dir" }, cl["out"]);
             Assert.Equal(new[] { "true" }, cl["last"]);
             Assert.False(cl.HasParemeter("stray"));
         }

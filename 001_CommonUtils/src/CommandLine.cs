@@ -30,6 +30,12 @@ namespace CommonUtils
                 // Splitting at most three ways keeps any further "=" or ":" inside the value. For
                 // example, "/out:c:\x" gives key "out" and value "c:\x".
                 tempArray = RxSplitter.Split(str, 3);
+                // An argument that starts with no "-", "--" or "/" is a value, kept whole even
+                // when it holds "=" or ":", as "c:\x" does.
+                if (tempArray[0].Length > 0)
+                {
+                    tempArray = new String[] { str };
+                }
                 switch (tempArray.Length)
                 {
                     // not include any parameter since key isn't detected.
@@ -43,7 +49,7 @@ namespace CommonUtils
                         InsertIntoDictionary(key, tempArray[0]);
                         key = null;
                         break;
-                    // may be key or value
+                    // a key alone; its value may follow in the next argument
                     case 2:
                         // last key hasn't any value.
                         if (key != null)
