@@ -99,7 +99,7 @@ namespace CommonUtils
             string newPath = path.Replace("/", "\\");
             // The order of these steps matters: "/" becomes "\" first, so every later pattern only
             // has to match backslashes.
-            newPath = Regex.Replace(newPath, @"\.\\", "\\");
+            newPath = Regex.Replace(newPath, @"(?<!\.)\.\\", "\\");
             newPath = Regex.Replace(newPath, @"\\{2,}", @"\");
             newPath = Regex.Replace(newPath, @"\\$", string.Empty);
             newPath = Regex.Replace(newPath, @"^\\", string.Empty);
