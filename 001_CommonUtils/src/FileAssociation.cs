@@ -31,12 +31,13 @@ namespace CommonUtils
                 try
                 {
                     Microsoft.Win32.RegistryKey rkey = Microsoft.Win32.Registry.ClassesRoot;
-                    // The key is read only to test whether it is there, and it is never closed.
+                    // The key is read only to test whether it is there, then closed.
                     Microsoft.Win32.RegistryKey fkey = rkey.OpenSubKey(_fileExtension);
                     if (fkey == null)
                     {
                         return false;
                     }
+                    fkey.Close();
                 }
                 catch
                 {
@@ -55,7 +56,7 @@ namespace CommonUtils
             try
             {
                 Microsoft.Win32.RegistryKey rkey = Microsoft.Win32.Registry.ClassesRoot;
-                rkey.CreateSubKey(_fileExtension);
+                rkey.CreateSubKey(_fileExtension).Close();
             }
             catch
             {
@@ -86,11 +87,13 @@ namespace CommonUtils
             try
             {
                 Microsoft.Win32.RegistryKey rkey = Microsoft.Win32.Registry.ClassesRoot;
-                rkey = rkey.OpenSubKey(_fileExtension);
-                // Reads the default value of the key. If that value or the key is missing,
-                // ToString or GetValue throws, and the catch returns an empty string.
-                return rkey.GetValue("", null, Microsoft.Win32.RegistryValueOptions
-                    .DoNotExpandEnvironmentNames).ToString();
+                using (rkey = rkey.OpenSubKey(_fileExtension))
+                {
+                    // Reads the default value of the key. If that value or the key is missing,
+                    // ToString or GetValue throws, and the catch returns an empty string.
+                    return rkey.GetValue("", null, Microsoft.Win32.RegistryValueOptions
+                        .DoNotExpandEnvironmentNames).ToString();
+                }
             }
             catch
             {
