@@ -177,21 +177,27 @@ namespace CommonUtils.Captcha
                     {
                         // 画图片的背景
                         Rectangle rect = new Rectangle(0, 0, Width, Height);
-                        gh.FillRectangle(new System.Drawing.Drawing2D.LinearGradientBrush(rect,
+                        using (System.Drawing.Drawing2D.LinearGradientBrush background = new System.Drawing.Drawing2D.LinearGradientBrush(rect,
                             BackgroundColorBegin, BackgroundColorEnd,
-                            System.Drawing.Drawing2D.LinearGradientMode.Vertical), rect);
+                            System.Drawing.Drawing2D.LinearGradientMode.Vertical))
+                        {
+                            gh.FillRectangle(background, rect);
+                        }
 
                         // The text is measured with the same Font that draws it, so the random
                         // offsets below keep the string inside the image.
                         SizeF fontSize = gh.MeasureString(Text, Font);
                         Random rand = new Random();
-                        gh.DrawString(Text, Font,
+                        using (System.Drawing.Drawing2D.LinearGradientBrush textBrush =
                             new System.Drawing.Drawing2D.LinearGradientBrush(
                                 new Rectangle(0, -10, (int)(fontSize.Width), (int)(fontSize.Height * 1.2)),
                                 Color.DarkGray, Color.White,
-                                System.Drawing.Drawing2D.LinearGradientMode.Vertical),
-                            rand.Next(0, (int)(Width - fontSize.Width - 1)),
-                            rand.Next(0, (int)(Height - fontSize.Height - 1)));
+                                System.Drawing.Drawing2D.LinearGradientMode.Vertical))
+                        {
+                            gh.DrawString(Text, Font, textBrush,
+                                rand.Next(0, (int)(Width - fontSize.Width - 1)),
+                                rand.Next(0, (int)(Height - fontSize.Height - 1)));
+                        }
                         // 生成底纹线条
 
                         gh.DrawLine(Pens.Blue, rand.Next(0, Width / 4), 0, rand.Next(Width / 4 * 3, Width), Height);
