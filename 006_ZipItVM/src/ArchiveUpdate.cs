@@ -117,7 +117,7 @@ namespace ZipItVM
             // Separate archive path lets a source file be stored under another name.
             ArchivePath.OriginalPath = archivePath;
             Password_set(password);
-            Overwrite_set(false);
+            Overwrite_set(true);
         }
         // For add(+overwrite)
         public ArchiveUpdate(UpdateMethod method, PathEx path, PathEx archivePath, string password, bool bOverwrite)
