@@ -239,15 +239,15 @@ namespace ZipItVM
 				// ContentLength is the UTF-8 byte count, which can differ from the string length.
 				req.ContentLength = formContent.Length;
 
-				Stream os = req.GetRequestStream();
-				os.Write( formContent, 0, formContent.Length );
-				os.Close();
+				using (Stream os = req.GetRequestStream())
+				{
+					os.Write( formContent, 0, formContent.Length );
+				}
 
-				WebResponse response = req.GetResponse();
-				bool sent = (((HttpWebResponse) response).StatusCode == HttpStatusCode.OK);
-				response.Close();
-
-				return sent;
+				using (WebResponse response = req.GetResponse())
+				{
+					return (((HttpWebResponse) response).StatusCode == HttpStatusCode.OK);
+				}
 			}
 			catch
 			{
