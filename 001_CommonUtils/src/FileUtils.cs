@@ -145,8 +145,9 @@ namespace CommonUtils
         /// Quickly Enumerate Named Associated File within Directory
         /// </summary>
         /// <param name="dir">Folder Location</param>
+        /// <param name="pattern">The file name pattern, "*.mvp" unless given</param>
         /// <returns>File List</returns>
-        public static List<String> EnumerateDirectoryFiles(String dir)
+        public static List<String> EnumerateDirectoryFiles(String dir, String pattern = "*.mvp")
         {
             List<String> files = new List<string>();
             Stack<String> pending = new Stack<string>();
@@ -158,9 +159,9 @@ namespace CommonUtils
                 String path = pending.Pop();
                 try
                 {
-                    // Only files matching "*.mvp" are collected, from the starting folder and
+                    // Only files matching the pattern are collected, from the starting folder and
                     // every folder below it.
-                    files.AddRange(Directory.GetFiles(path, "*.mvp"));
+                    files.AddRange(Directory.GetFiles(path, pattern));
                     foreach (String subdir in Directory.GetDirectories(path))
                     {
                         pending.Push(subdir);

@@ -1608,7 +1608,8 @@ namespace ZipItVM
 
 							if (Directory.Exists(s))
 							{
-								allFiles.AddRange(Directory.GetFiles(s, "*", SearchOption.AllDirectories));
+								// A subfolder that cannot be read is skipped, not the whole folder.
+								allFiles.AddRange(FileUtils.EnumerateDirectoryFiles(s, "*"));
 							}
 							else if (File.Exists(s))
 							{
@@ -1643,7 +1644,7 @@ namespace ZipItVM
 						PathEx finalDestOutPath = new PathEx(GetDestinationFilePath(archivePath, cPath));
 
 						// saves the path so that we know what files were added to the archive soon
-						UpdatesApplied.Add(finalDestOutPath.FullPathLow, 0);
+						UpdatesApplied[finalDestOutPath.FullPathLow] = 0;
 
 						// check if path is present in archive for the first time or its recheck
 						ArchiveUpdate existingArchiveUpdate = null;
