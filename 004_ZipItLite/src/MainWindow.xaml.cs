@@ -88,8 +88,12 @@ namespace ZipItLite
                     // Visual state transitions are jumped to their end state before the window is
                     // disabled, so no transition stays frozen halfway.
                     StopAnimations(this);
-                    _loadingCtrl = new ThreadedVisualHelper(()=>new LoadingCtrl(), null);
-                    vwLoading.Child = _loadingCtrl.HostVisual;
+                    // A second "begin" keeps the loading visual that is already running.
+                    if (_loadingCtrl == null)
+                    {
+                        _loadingCtrl = new ThreadedVisualHelper(()=>new LoadingCtrl(), null);
+                        vwLoading.Child = _loadingCtrl.HostVisual;
+                    }
                     this.vwLoading.Visibility = Visibility.Visible;
                 }
                 else
@@ -103,6 +107,7 @@ namespace ZipItLite
                         this.vwLoading.Child = null;
                         // The host visual is detached before its thread exits.
                         _loadingCtrl.Exit();
+                        _loadingCtrl = null;
                         this.IsEnabled = true;
                     }
                 }
