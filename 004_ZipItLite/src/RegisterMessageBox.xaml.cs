@@ -1,3 +1,4 @@
+using System;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -88,10 +89,13 @@ namespace ZipItLite
 
                  helpWnd.DataContext = vm;
                  // This notice closes itself once the help window first gets focus.
-                 helpWnd.Activated += (o, a) =>
+                 EventHandler onActivated = null;
+                 onActivated = (o, a) =>
                  {
+                     helpWnd.Activated -= onActivated;
                      ForceClose();
                  };
+                 helpWnd.Activated += onActivated;
 
                  helpWnd.SelectBuyOrRegisterTab();
 
@@ -115,12 +119,14 @@ namespace ZipItLite
                  if (helpWnd.WindowState != WindowState.Normal)
                      helpWnd.WindowState = WindowState.Normal;
 
-                 // A handler is added on each reuse, so the help window gathers one handler per
-                 // call.
-                 helpWnd.Activated += (o, a) =>
+                 // The handler removes itself when it runs, so the reused help window keeps none.
+                 EventHandler onActivated = null;
+                 onActivated = (o, a) =>
                  {
+                     helpWnd.Activated -= onActivated;
                      ForceClose();
                  };
+                 helpWnd.Activated += onActivated;
 
                  helpWnd.SelectBuyOrRegisterTab();
 
