@@ -100,10 +100,14 @@ namespace ZipItLite.Registry
             {
                 try
                 {
-                    RegistryKey zipIt = MachineRoot;
-                    // A missing value or null key throws in the chain and falls through to an
-                    // empty string, so callers never get null.
-                    return zipIt.GetValue("OpenDlgPath").ToString();
+                    // Opened read-only, so a user without write access to the machine key can
+                    // read it, and closed after the read.
+                    using (RegistryKey zipIt = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(RegistryService.AppRoot))
+                    {
+                        // A missing value or null key throws in the chain and falls through to an
+                        // empty string, so callers never get null.
+                        return zipIt.GetValue("OpenDlgPath").ToString();
+                    }
                 }
                 catch { }
                 return string.Empty;
@@ -128,9 +132,11 @@ namespace ZipItLite.Registry
             {
                 try
                 {
-                    RegistryKey zipIt = MachineRoot;
-                    // As with OpenDlgPath, a missing value or key yields an empty string.
-                    return zipIt.GetValue("AddFileDlgPath").ToString();
+                    using (RegistryKey zipIt = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(RegistryService.AppRoot))
+                    {
+                        // As with OpenDlgPath, a missing value or key yields an empty string.
+                        return zipIt.GetValue("AddFileDlgPath").ToString();
+                    }
                 }
                 catch { }
                 return string.Empty;
