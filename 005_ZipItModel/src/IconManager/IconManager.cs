@@ -34,6 +34,9 @@ namespace ZipItModel.IconManager
         [DllImport("shell32.dll")]
         public static extern IntPtr SHGetFileInfo(string path, uint fattrs, ref SHFILEINFO sfi, int size, uint flags);
 
+        [DllImport("user32.dll")]
+        public static extern bool DestroyIcon(IntPtr handle);
+
         /// <summary>
         /// Created lazily on first Instance access, with no locking, so first use should happen on
         /// one thread.
@@ -49,21 +52,25 @@ namespace ZipItModel.IconManager
         }
 
         /// <summary>
-        /// The shell fills the struct with an icon handle for the path, and the Icon wraps that
-        /// handle.
+        /// The shell fills the struct with an icon handle for the path. The Icon returned owns a
+        /// copy of it, and the shell's handle is destroyed.
         /// </summary>
         public static System.Drawing.Icon GetSmallIcon(string path)
         {
             SHFILEINFO x = new SHFILEINFO();
             SHGetFileInfo(path, 0, ref x, Marshal.SizeOf(x), SHGFI_ICON | SHGFI_SMALLICON);
-            return System.Drawing.Icon.FromHandle(x.handle);
+            System.Drawing.Icon icon = (System.Drawing.Icon)System.Drawing.Icon.FromHandle(x.handle).Clone();
+            DestroyIcon(x.handle);
+            return icon;
         }
 
         public static System.Drawing.Icon GetLargeIcon(string path)
         {
             SHFILEINFO x = new SHFILEINFO();
             SHGetFileInfo(path, 0, ref x, Marshal.SizeOf(x), SHGFI_ICON | SHGFI_LARGEICON);
-            return System.Drawing.Icon.FromHandle(x.handle);
+            System.Drawing.Icon icon = (System.Drawing.Icon)System.Drawing.Icon.FromHandle(x.handle).Clone();
+            DestroyIcon(x.handle);
+            return icon;
         }
 
         public static IconManager Instance
@@ -187,7 +194,12 @@ namespace ZipItModel.IconManager
             if (ico == null)
                 return null;
 
-            return CreateImage(name, ico.ToBitmap(), dit);
+            // CreateImage copies the bitmap's bytes, so the bitmap and the icon are freed after it.
+            using (ico)
+            using (Bitmap bmp = ico.ToBitmap())
+            {
+                return CreateImage(name, bmp, dit);
+            }
         }
     }
 }
