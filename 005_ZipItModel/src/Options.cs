@@ -92,8 +92,10 @@ namespace ZipItModel
             try
             {
                 PropertyInfo p = GetType().GetProperty(prop);
-                RegistryKey rk = Registry.LocalMachine.CreateSubKey(rootKey);
-                rk.SetValue(p.Name, (int)p.GetValue(this, null));
+                using (RegistryKey rk = Registry.LocalMachine.CreateSubKey(rootKey))
+                {
+                    rk.SetValue(p.Name, (int)p.GetValue(this, null));
+                }
             }
             catch
             {
@@ -103,9 +105,10 @@ namespace ZipItModel
 
         public void Load(string rootKey)
         {
+            RegistryKey rk = null;
             try
             {
-                RegistryKey rk = Registry.LocalMachine.OpenSubKey(rootKey);
+                rk = Registry.LocalMachine.OpenSubKey(rootKey);
                 if (rk == null)
                     return;
 
@@ -136,6 +139,11 @@ namespace ZipItModel
             catch
             {
                 throw new InvalidProgramException(a.ac(-510520745));
+            }
+            finally
+            {
+                if (rk != null)
+                    rk.Close();
             }
         }
     }
