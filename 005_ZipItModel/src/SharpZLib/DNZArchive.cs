@@ -357,6 +357,11 @@ namespace ZipItModel.SharpZLib
                             args.SkipAll = true;
                         }
                     }
+                    else if (args.SkipAll)
+                    {
+                        // An entry skipped by an earlier SkipAll counts as transferred too.
+                        args.OnProcessUpdate(new APUEFileProgress(centry.UncompressedSize));
+                    }
                 }
             }
             catch (Exception ex)
@@ -933,6 +938,10 @@ namespace ZipItModel.SharpZLib
 
                 if (transfer.Args.SFX)
                 {
+                    // A product version that is not a full version, such as "" or "1", leaves the
+                    // file version unset instead of throwing.
+                    Version fileVersion;
+                    Version.TryParse(transfer.Args.SFXProductVersion, out fileVersion);
                     var saveOptions = new SelfExtractorSaveOptions
                     {
                         Flavor = SelfExtractorFlavor.WinFormsApplication,
@@ -942,7 +951,7 @@ namespace ZipItModel.SharpZLib
                         Copyright = transfer.Args.SFXCopyright,
                         ProductName = transfer.Args.SFXProductName,
                         ProductVersion = transfer.Args.SFXProductVersion,
-                        FileVersion = new Version(transfer.Args.SFXProductVersion)
+                        FileVersion = fileVersion
                     };
 
                     zf.SaveSelfExtractor(transfer.Args.SFXPath, saveOptions);
