@@ -29,6 +29,7 @@ namespace Converters
         /// </summary>
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
+            Font font = null;
             try
             {
                 if (targetType != typeof(String))
@@ -41,7 +42,7 @@ namespace Converters
 
                 // values[2] must be a boxed double, because unboxing straight to float would
                 // throw. The size is taken in pixels so it matches WPF font sizes.
-                var font = new Font(((System.Windows.Media.FontFamily)values[1]).ToString(), (float)(double)values[2], GraphicsUnit.Pixel);
+                font = new Font(((System.Windows.Media.FontFamily)values[1]).ToString(), (float)(double)values[2], GraphicsUnit.Pixel);
                 var stringClipLength = int.Parse(parameter.ToString());
                 var sz = TextRenderer.MeasureText(shortName, font);
                 // If the whole text already fits the pixel width, it is returned unchanged with no
@@ -81,6 +82,12 @@ namespace Converters
                 return "..." + shortName.Substring(shortName.Length - beginsize, beginsize);
             }
             catch { }
+            finally
+            {
+                // The font holds a GDI handle, freed after every evaluation.
+                if (font != null)
+                    font.Dispose();
+            }
 
             return string.Empty;
         }
